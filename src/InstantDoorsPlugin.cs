@@ -25,6 +25,7 @@ namespace InstantDoors
             installed += PatchOpen(harmony, "Door", 2, null, "NormalDoorPostfix");
             installed += PatchOpen(harmony, "BigDoor", 0, "BigDoorPrefix", "BigDoorPostfix");
             installed += PatchOpen(harmony, "FinalDoor", 0, null, "FinalDoorPostfix");
+            harmony.PatchAll();
 
             Logger.LogInfo("Instant Doors loaded. Installed " + installed +
                 " door patch(es). Leaderboard protection is provided by NoLeaderboard.");
