@@ -100,8 +100,7 @@ namespace InstantDoors
 
             // The flags and events below follow only a successful move, so a door is never marked
             // fully open while still at its old position.
-            bool setPosition = ReflectionHelpers.SetMember(transform, "localPosition", target);
-            if (!setPosition) return;
+            if (!ReflectionHelpers.SetMember(transform, "localPosition", target)) return;
 
             ReflectionHelpers.SetMember(__instance, "inPos", true);
             ReflectionHelpers.SetMember(__instance, "isFullyOpened", true);
