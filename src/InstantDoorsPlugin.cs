@@ -81,9 +81,7 @@ namespace InstantDoors
         {
             if (!ReflectionHelpers.GetBool(__instance, "open", false)) return;
 
-            object speedObject = ReflectionHelpers.GetMember(__instance, "speed");
-            if (!(speedObject is float)) return;
-            float originalSpeed = (float)speedObject;
+            if (!(ReflectionHelpers.GetMember(__instance, "speed") is float originalSpeed)) return;
 
             // Only doors whose speed is 5 (within 0.01) are changed; doors with any other speed
             // keep their normal motion.
@@ -226,7 +224,7 @@ namespace InstantDoors
         {
             object value = GetMember(instance, name);
             // A missing member or one that is not a bool yields the fallback.
-            return value is bool ? (bool)value : fallback;
+            return value is bool flag ? flag : fallback;
         }
 
         public static void InvokeNoArg(object instance, string methodName)
